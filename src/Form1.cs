@@ -32,7 +32,7 @@ namespace AsignaUbicacion
         private string selectedName;
         private bool hasSelection;
         private const string ApiKey = "YOUR_GOOGLE_MAPS_API_KEY";
-        private static readonly Uri UpdateZipUri = new Uri("https://updates.example/tester/BKP/AsignaUbicaci%C3%B3n.zip");
+        private static Uri UpdateZipUri => new Uri(Properties.Settings.Default.UpdateZipUri);
 
         // =======================================================================
         // CONSTRUCTOR — Diseñador (ejecutado por EditorForm / WinForms Designer).

@@ -37,14 +37,16 @@ namespace AsignaUbicacion
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new Form1(
+            var form = new Form1(
                 modulo,  // CLI, SUCCLI, o LOTE
                 modo,    // POS o NEG
                 empId,
                 cliId,
                 sucId,   // sucCliSuc (si no es SUCCLI, queda vacío)
                 loteId   // loteId (si no es LOTE, queda vacío)
-            ));
+            );
+            // Con un módulo no soportado el constructor ya cerró (y liberó) el formulario.
+            if (!form.IsDisposed) Application.Run(form);
         }
     }
 }

@@ -12,5 +12,14 @@ namespace AsignaUbicacion.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://updates.example/tester/BKP/AsignaUbicaci%C3%B3n.zip")]
+        public string UpdateZipUri {
+            get {
+                return ((string)(this["UpdateZipUri"]));
+            }
+        }
     }
 }
