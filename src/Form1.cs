@@ -646,7 +646,7 @@ endlocal
             for (int i = 1; i < args.Length; i++)
             {
                 string a = args[i] ?? string.Empty;
-                if (a.IndexOfAny(needs) >= 0)
+                if (a.Length == 0 || a.IndexOfAny(needs) >= 0)
                     a = "\"" + a.Replace("\"", "\"\"") + "\"";
                 sb.Append(a);
                 if (i < args.Length - 1) sb.Append(' ');
