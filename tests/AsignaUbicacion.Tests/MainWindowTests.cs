@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Net;
 using System.Threading;
@@ -14,7 +15,7 @@ namespace AsignaUbicacion.Tests
 
         /// <summary>Runs the window; once the map page has its payload, step acts as the user.</summary>
         private static string[] Run(string modo, int cliId, string suc, string modulo = "CLI", string lote = "",
-                                    System.Action<Form1> step = null)
+                                    Action<Form1> step = null)
         {
             using (new LocalHttp(new byte[0]))
                 return Ui.RunForm(() => new Form1(modulo, modo, "EMP1", cliId, suc, lote), "Yes", step).ToArray();
@@ -39,11 +40,14 @@ namespace AsignaUbicacion.Tests
                                                     && (double)p["lat"] == -25.2865 && (double)p["lng"] == -57.647);
         }
 
-        private static System.Action<Form1> Pick(double lat, double lng, string button = "btnSave") => f =>
+        private static Action<Form1> Pick(double lat, double lng) => f =>
         {
             new ScriptManager(f).ReportCoordinates(lat, lng);
-            Ui.Click(f, button);
+            Ui.Click(f, "btnSave");
         };
+
+        private const string CustomerOnePoint =
+            "SELECT CliPosicionMapLat FROM CLIENTE WHERE CliId = ? UNION ALL SELECT CliPosicionMapLon FROM CLIENTE WHERE CliId = ?";
 
         [Fact]
         public void CustomerPoint_IsSavedAsInvariantText_AndRemoved()
@@ -56,13 +60,11 @@ namespace AsignaUbicacion.Tests
                 Assert.Equal(new[] { "Confirmar guardado: ¿Desea guardar la ubicación?", "Éxito: Ubicación guardada exitosamente." }, saved);
             }
             finally { Thread.CurrentThread.CurrentCulture = culture; }
-            Assert.Equal("-25.30125|-57.61", Db.Query(
-                "SELECT CliPosicionMapLat FROM CLIENTE WHERE CliId = ? UNION ALL SELECT CliPosicionMapLon FROM CLIENTE WHERE CliId = ?", 1, 1));
+            Assert.Equal("-25.30125|-57.61", Db.Query(CustomerOnePoint, 1, 1));
 
             var removed = Run("UPD", 1, "", step: f => Ui.Click(f, "btnQuitar"));
             Assert.Equal("Confirmar eliminación: ¿Desea quitar la ubicación?", removed[0]);
-            Assert.Equal("|", Db.Query(
-                "SELECT CliPosicionMapLat FROM CLIENTE WHERE CliId = ? UNION ALL SELECT CliPosicionMapLon FROM CLIENTE WHERE CliId = ?", 1, 1));
+            Assert.Equal("|", Db.Query(CustomerOnePoint, 1, 1));
         }
 
         [Fact]
@@ -113,8 +115,7 @@ namespace AsignaUbicacion.Tests
             finally { WebRequest.DefaultWebProxy = proxy; }
 
             Assert.Equal(new[] { message }, messages);
-            Assert.Equal("-25.2865|-57.6470", Db.Query(
-                "SELECT CliPosicionMapLat FROM CLIENTE WHERE CliId = ? UNION ALL SELECT CliPosicionMapLon FROM CLIENTE WHERE CliId = ?", 1, 1));
+            Assert.Equal("-25.2865|-57.6470", Db.Query(CustomerOnePoint, 1, 1));
         }
 
         [Fact]
