@@ -84,14 +84,7 @@ namespace AsignaUbicacion.Tests
         public static void Click(Form1 form, string button) => Field<Button>(form, button).PerformClick();
 
         public static T Field<T>(object owner, string name)
-        {
-            for (var type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (field != null) return (T)field.GetValue(owner);
-            }
-            throw new MissingFieldException(owner.GetType().Name, name);
-        }
+            => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
     }
 
     /// <summary>The sample database, through the same File DSN as the program.</summary>
