@@ -252,6 +252,12 @@ namespace AsignaUbicacion
         {
             _ = webViewMap.EnsureCoreWebView2Async(null).ContinueWith(t =>
             {
+                if (t.IsFaulted)
+                {
+                    MessageBox.Show("No se pudo cargar el mapa: " + t.Exception.GetBaseException().Message,
+                                    "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
                 webViewMap.CoreWebView2.AddHostObjectToScript("external", new ScriptManager(this));
 
                 var list = new List<(string, double, double)>();
@@ -488,6 +494,7 @@ namespace AsignaUbicacion
 
                 string cmdContent = $@"
 @echo off
+chcp 65001 >nul
 setlocal
 timeout /t 2 /nobreak >nul
 xcopy ""{extractedDir}\*"" ""{workDir}\"" /E /I /Y /R
@@ -495,7 +502,7 @@ start """" ""{Path.Combine(workDir, exeName)}"" {originalArgs}
 endlocal
 ";
 
-                File.WriteAllText(cmdScript, cmdContent, Encoding.ASCII);
+                File.WriteAllText(cmdScript, cmdContent, new UTF8Encoding(false));
 
                 dlg.SetStatus("Aplicando actualización...", -1);
                 var psi = new ProcessStartInfo

@@ -63,8 +63,8 @@ namespace AsignaUbicacion
                     while (dr.Read())
                     {
                         // Nombre combinado: "CliNom - SucCliSucNom"
-                        var cliNom = dr.GetString(0);
-                        var sucNom = dr.GetString(1);
+                        var cliNom = dr.IsDBNull(0) ? "" : dr.GetString(0);
+                        var sucNom = dr.IsDBNull(1) ? "" : dr.GetString(1);
                         // The name is built as "client - branch" so that branches of the same
                         // client can be told apart on the map.
                         var name = $"{cliNom} - {sucNom}";
@@ -75,8 +75,8 @@ namespace AsignaUbicacion
                         double lat, lon;
                         // Rows whose text does not parse as a number in invariant format are
                         // skipped instead of being shown at 0,0.
-                        if (double.TryParse(latStr, NumberStyles.Any, CultureInfo.InvariantCulture, out lat)
-                            && double.TryParse(lonStr, NumberStyles.Any, CultureInfo.InvariantCulture, out lon))
+                        if (double.TryParse(latStr, NumberStyles.Float, CultureInfo.InvariantCulture, out lat)
+                            && double.TryParse(lonStr, NumberStyles.Float, CultureInfo.InvariantCulture, out lon))
                         {
                             lista.Add(new Ubicacion { Name = name, Lat = lat, Lon = lon });
                         }
@@ -110,9 +110,9 @@ namespace AsignaUbicacion
                 {
                     while (dr.Read())
                     {
-                        // Unlike the branch query, ParseRow leaves 0 when parsing fails, so a bad
-                        // value here draws a marker at 0,0.
-                        lista.Add(ParseRow(dr, 0, 1, 2));
+                        // As in the branch query, a row whose text does not parse is skipped.
+                        var ubic = ParseRow(dr, 0, 1, 2);
+                        if (ubic != null) lista.Add(ubic);
                     }
                 }
             }
@@ -121,18 +121,18 @@ namespace AsignaUbicacion
         }
 
         /// <summary>
-        /// Reads three string columns; a failed parse leaves that coordinate at 0. GetString throws
-        /// on a NULL column.
+        /// Reads three string columns; a failed parse gives null. A NULL name is read as "".
         /// </summary>
         private Ubicacion ParseRow(OdbcDataReader dr, int idxName, int idxLat, int idxLon)
         {
-            var name = dr.GetString(idxName);
+            var name = dr.IsDBNull(idxName) ? "" : dr.GetString(idxName);
             var latS = dr.GetString(idxLat);
             var lonS = dr.GetString(idxLon);
 
             double lat = 0, lon = 0;
-            double.TryParse(latS, NumberStyles.Any, CultureInfo.InvariantCulture, out lat);
-            double.TryParse(lonS, NumberStyles.Any, CultureInfo.InvariantCulture, out lon);
+            if (!double.TryParse(latS, NumberStyles.Float, CultureInfo.InvariantCulture, out lat)
+                || !double.TryParse(lonS, NumberStyles.Float, CultureInfo.InvariantCulture, out lon))
+                return null;
 
             return new Ubicacion { Name = name, Lat = lat, Lon = lon };
         }

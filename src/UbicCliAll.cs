@@ -82,14 +82,13 @@ namespace AsignaUbicacion
                          {
                               while (dr.Read())
                               {
-                                   // GetString throws on NULL columns in this reader, unlike
-                                   // UbicCliSolo, which maps NULL to "".
-                                   var name = dr.GetString(0);
-                                   var latS = dr.GetString(1);
-                                   var lonS = dr.GetString(2);
+                                   // NULL columns are read as "", as in UbicCliSolo.
+                                   var name = dr.IsDBNull(0) ? "" : dr.GetString(0);
+                                   var latS = dr.IsDBNull(1) ? "" : dr.GetString(1);
+                                   var lonS = dr.IsDBNull(2) ? "" : dr.GetString(2);
                                    // Rows with empty or non-numeric coordinates are skipped.
-                                   if (double.TryParse(latS, NumberStyles.Any, CultureInfo.InvariantCulture, out var lat)
-                                       && double.TryParse(lonS, NumberStyles.Any, CultureInfo.InvariantCulture, out var lon))
+                                   if (double.TryParse(latS, NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
+                                       && double.TryParse(lonS, NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
                                    {
                                         lista.Add(new Ubicacion { Name = name, Lat = lat, Lon = lon });
                                    }

@@ -65,8 +65,8 @@ namespace AsignaUbicacion
                                    var lat = dr.IsDBNull(1) ? "" : dr.GetString(1);
                                    var lon = dr.IsDBNull(2) ? "" : dr.GetString(2);
 
-                                   if (double.TryParse(lat, NumberStyles.Any, CultureInfo.InvariantCulture, out var latDec)
-                                       && double.TryParse(lon, NumberStyles.Any, CultureInfo.InvariantCulture, out var lonDec))
+                                   if (double.TryParse(lat, NumberStyles.Float, CultureInfo.InvariantCulture, out var latDec)
+                                       && double.TryParse(lon, NumberStyles.Float, CultureInfo.InvariantCulture, out var lonDec))
                                    {
                                         lista.Add(new Ubicacion { Name = nombre, Lat = latDec, Lon = lonDec });
                                    }

@@ -23,11 +23,17 @@ namespace AsignaUbicacion.Tests
                          Names(points).OrderBy(n => n));
             var casaMatriz = points.Single(p => p.Name.EndsWith("Casa Matriz"));
             Assert.Equal((-25.2637, -57.5759), (casaMatriz.Lat, casaMatriz.Lon));
+
+            // A comma as the decimal separator is no number here: the branch is left out.
+            Db.Query("UPDATE SUCCLI SET SucCliLatitudMaps = ?, SucCliLongitudMaps = ? WHERE SucCliSuc = ?", "-25,3350", "-57,5200", "02");
+            Assert.Equal(new[] { "Distribuidora Norte - Casa Matriz", "Ferretería Central" },
+                         Names(new ObtenerAllUbicacion("EMP1").CargarTodas()).OrderBy(n => n));
         }
 
         [Fact]
         public void UbicCliAll_GivesBranchesWhenAnyExist_ElseOwnPoint_WithoutRowsLackingNumbers()
         {
+            Db.Query("UPDATE SUCCLI SET SucCliLatitudMaps = NULL WHERE SucCliSuc = ?", "03");
             Assert.Equal(new[] { "Casa Matriz", "Depósito" }, Names(new UbicCliAll("EMP1", 2).Cargar()).OrderBy(n => n));
             var own = new UbicCliAll("EMP1", 1).Cargar().Single();
             Assert.Equal(("Ferretería Central", -25.2865, -57.6470), (own.Name, own.Lat, own.Lon));

@@ -40,6 +40,7 @@ namespace AsignaUbicacion.Tests
 
             Assert.Equal("Actualizar AsignaUbicación: ¿Deseás descargar e instalar la última versión ahora?\nSe cerrará esta ventana durante la actualización.", messages[0]);
             Assert.Equal("versión nueva", File.ReadAllText(Path.Combine(temp, "extracted", "wwwroot", "nuevo.txt")));
+            // The test command's temp folder has an accent: the script must keep it.
             var script = File.ReadAllText(Path.Combine(temp, "update_and_run.bat"));
             var workDir = Path.GetDirectoryName(Application.ExecutablePath);
             Assert.Contains($"xcopy \"{Path.Combine(temp, "extracted")}\\*\" \"{workDir}\\\" /E /I /Y /R", script);
