@@ -26,7 +26,7 @@ namespace AsignaUbicacion
             var modulo = args[0].ToUpper();
             var modo = args[1].ToUpper();
             var empId = args[2];
-            var sucId = args[4];
+            var sucCliSuc = args[4];
             var loteId = args[5];
             // cliid must be an integer because the loaders bind it as NUMERIC(10,0).
             if (!int.TryParse(args[3], out var cliId))
@@ -38,12 +38,12 @@ namespace AsignaUbicacion
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             var form = new Form1(
-                modulo,  // CLI, SUCCLI, o LOTE
-                modo,    // POS o NEG
+                modulo,  // CLI o INM
+                modo,    // DSP o UPD
                 empId,
                 cliId,
-                sucId,   // sucCliSuc (si no es SUCCLI, queda vacío)
-                loteId   // loteId (si no es LOTE, queda vacío)
+                sucCliSuc, // vacío: ubicación del cliente, no de una sucursal
+                loteId   // solo en INM
             );
             // Con un módulo no soportado el constructor ya cerró (y liberó) el formulario.
             if (!form.IsDisposed) Application.Run(form);
