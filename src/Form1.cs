@@ -145,8 +145,8 @@ namespace AsignaUbicacion
 
             btnSave.Click += btnSave_Click;
             btnQuitar.Click += btnQuitar_Click;
-            btnSave.Enabled = (allowMarking == true);
-            btnQuitar.Enabled = (allowMarking == true);
+            btnSave.Enabled = allowMarking;
+            btnQuitar.Enabled = allowMarking;
 
             // Anclar paneles con DockStyle (igual en Diseñador y en runtime)
             panelControl.Dock = DockStyle.Top;
@@ -264,7 +264,7 @@ namespace AsignaUbicacion
                 foreach (var p in positions)
                     list.Add((p.Name, p.Lat, p.Lon));
 
-                // 👇 aquí se envía la variable booleana a tu builder de HTML
+                // allowMarking decide si la página permite marcar un punto.
                 string html = MapHtmlBuilder.BuildHtml(list, ApiKey, allowMarking);
 
                 webViewMap.CoreWebView2.NavigateToString(html);
@@ -307,9 +307,8 @@ namespace AsignaUbicacion
 
             if (Modulo == "CLI")
             {
-                // Compatibilidad de salida hacia el comportamiento original del modo CLI.
-                var contenidoCompatCli = $"{EmpId};{CliId};{CliNom};{selectedLat};{selectedLng}";
-                SaveAndClose(contenidoCompatCli);
+                var contenido = $"{EmpId};{CliId};{CliNom};{selectedLat};{selectedLng}";
+                SaveAndClose(contenido);
             }
             else if (Modulo == "INM")
             {
@@ -353,7 +352,6 @@ namespace AsignaUbicacion
 
         private void SaveAndClose(string content)
         {
-            // --- LÓGICA EXISTENTE DE GUARDADO ---
             string dsnPath = Path.Combine(Application.StartupPath, "Conexion.DSN");
             if (!File.Exists(dsnPath))
             {
@@ -434,7 +432,7 @@ namespace AsignaUbicacion
         // =======================================================================
         private async void DownApp_Click(object sender, EventArgs e)
         {
-            // 1) Confirmación
+            // Confirmación
             var ask = MessageBox.Show(
                 "¿Deseás descargar e instalar la última versión ahora?\nSe cerrará esta ventana durante la actualización.",
                 "Actualizar AsignaUbicación",

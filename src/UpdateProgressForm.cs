@@ -18,7 +18,6 @@ namespace AsignaUbicacion
 
           public UpdateProgressForm()
           {
-               // 1) Inicialización estándar
                InitializeComponent();
           }
 
